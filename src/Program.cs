@@ -43,13 +43,13 @@ namespace InstallRunnerProc
             var jmPath = Path.Combine(installDir, "JPEGminiPro.exe");
             ProcessStartInfo jmStart = new ProcessStartInfo(jmPath) {WorkingDirectory = installDir};
 
-            var currentPath = Environment.GetEnvironmentVariable("Path");
+            var currentPath = Environment.GetEnvironmentVariable("PATH");
             // A substring test, so a longer folder already on the path that contains installDir
             // counts as present.
             if (!currentPath.Contains(installDir))
             {
                 // Changes only this process's variable, which the relaunched app inherits.
-                Environment.SetEnvironmentVariable("PATH", currentPath + ";" + installDir);
+                Environment.SetEnvironmentVariable("PATH", currentPath + Path.PathSeparator + installDir);
             }
 
             new Process { StartInfo = jmStart}.Start();
