@@ -44,9 +44,9 @@ namespace InstallRunnerProc
             ProcessStartInfo jmStart = new ProcessStartInfo(jmPath) {WorkingDirectory = installDir};
 
             var currentPath = Environment.GetEnvironmentVariable("PATH");
-            // A substring test, so a longer folder already on the path that contains installDir
+            // Whole PATH entries are compared, so no longer folder on the path that contains installDir
             // counts as present.
-            if (!currentPath.Contains(installDir))
+            if (Array.IndexOf(currentPath.Split(Path.PathSeparator), installDir) < 0)
             {
                 // Changes only this process's variable, which the relaunched app inherits.
                 Environment.SetEnvironmentVariable("PATH", currentPath + Path.PathSeparator + installDir);

@@ -26,5 +26,11 @@ check "update stops the app, installs and starts the app again with its folder o
   '[ $killed = 137 ] && grep -qx "msiexec /qb /i $tmp/p.msi" "$tmp/out" &&
   [ "$(relaunched)" = "JPEGminiPro in $dir with PATH=$stubs:$PATH:$dir" ]'
 
+run "$stubs:$dir:$PATH" "$tmp/p.msi" "$dir"; same=$(relaunched)
+run "$stubs:$dir-old:$PATH" "$tmp/p.msi" "$dir"
+check "the folder is added to PATH unless it is a whole entry there" \
+  '[ "$same" = "JPEGminiPro in $dir with PATH=$stubs:$dir:$PATH" ] &&
+  [ "$(relaunched)" = "JPEGminiPro in $dir with PATH=$stubs:$dir-old:$PATH:$dir" ]'
+
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
