@@ -11,6 +11,7 @@ namespace InstallRunnerProc
             // args[0] is the installer package path and args[1] the install folder; fewer than two
             // arguments throws before anything is killed.
             var msiPath = args[0];
+            var installDir = args[1];
             var installParameters = "/qb /i \"" + msiPath + "\"";
 
             // The running app is stopped before msiexec starts so its files can be replaced; any
@@ -22,7 +23,7 @@ namespace InstallRunnerProc
             proc.Start();
             proc.WaitForExit();
 
-            RelaunchJpegmini(args[1]);
+            RelaunchJpegmini(installDir);
         }
 
         static void KillJpegmini()

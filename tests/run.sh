@@ -13,7 +13,7 @@ start_app() {
   until [ "$(cat /proc/$app/comm 2>/dev/null)" = JPEGminiPro ]; do sleep 0.1; done
 }
 # runs the runner with PATH set to $1; its output goes to $tmp/out
-run() { PATH=$1 "$runner" "${@:2}" > "$tmp/out" 2>&1; }
+run() { PATH=$1 "$runner" "${@:2}" > "$tmp/out" 2>&1; } 2> /dev/null
 # waits for the relaunched app's line, prints it and stops the app
 relaunched() {
   for i in {1..100}; do grep -q ^JPEGminiPro "$tmp/out" && break; sleep 0.1; done
@@ -21,7 +21,7 @@ relaunched() {
 }
 
 start_app
-{ run "$stubs:$PATH" "$tmp/p.msi" "$dir"; wait $app; } 2>/dev/null; killed=$?
+run "$stubs:$PATH" "$tmp/p.msi" "$dir"; wait $app; killed=$?
 check "update stops the app, installs and starts the app again with its folder on PATH" \
   '[ $killed = 137 ] && grep -qx "msiexec /qb /i $tmp/p.msi" "$tmp/out" &&
   [ "$(relaunched)" = "JPEGminiPro in $dir with PATH=$stubs:$PATH:$dir" ]'
@@ -31,6 +31,10 @@ run "$stubs:$dir-old:$PATH" "$tmp/p.msi" "$dir"
 check "the folder is added to PATH unless it is a whole entry there" \
   '[ "$same" = "JPEGminiPro in $dir with PATH=$stubs:$dir:$PATH" ] &&
   [ "$(relaunched)" = "JPEGminiPro in $dir with PATH=$stubs:$dir-old:$PATH:$dir" ]'
+
+start_app; run "$stubs:$PATH" "$tmp/p.msi"; status=$?
+check "one argument fails before the app is stopped or msiexec runs" \
+  '[ $status != 0 ] && ! grep -q ^msiexec "$tmp/out" && kill $app'
 
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
