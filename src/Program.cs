@@ -32,7 +32,10 @@ namespace InstallRunnerProc
             {
                 var processes = Process.GetProcessesByName("JPEGminiPro");
                 foreach (var p in processes)
+                {
                     p.Kill();
+                    p.WaitForExit();
+                }
             }
             catch (Exception)
             {
